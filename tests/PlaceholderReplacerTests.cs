@@ -1,0 +1,34 @@
+namespace AdvancedAuditDbSetup.Tests;
+
+/// <summary>
+/// The rules by which a script's placeholders are filled in.
+/// </summary>
+public class PlaceholderReplacerTests
+{
+    private readonly PlaceholderReplacer _replacer = new(new Logger(new RichTextBox()));
+
+    [Fact]
+    public async Task ReplacePlaceholdersAsync_FillsServerDateDatabaseAndRegisteredPlaceholders()
+    {
+        var server = "Replacer" + Guid.NewGuid().ToString("N");
+        var folder = Path.Combine(Path.GetTempPath(), "SqlServerStandIn", server);
+        _replacer.RegisterPlaceholder("BranchCode", (_, _) => Task.FromResult("7"));
+
+        var sql = await _replacer.ReplacePlaceholdersAsync(
+            "<<TempDBDataPath>>|<<TempDBLogPath>>|<<SQLDataPath>>|<<SQLLogPath>>|<<SQLInstance>>|<<CurrentDate>>|<<ngauditdb>>|<<BranchCode>>|<<BranchCode>>",
+            $"Data Source={server};Initial Catalog=master",
+            "AuditDB",
+            CancellationToken.None);
+
+        Assert.Equal($"{folder}|{folder}|{folder}|{folder}|{server}|{DateTime.Now:yyyy-MM-dd}|AuditDB|7|7", sql);
+    }
+
+    [Fact]
+    public async Task ReplacePlaceholdersAsync_UnknownPlaceholder_Throws()
+    {
+        var exception = await Assert.ThrowsAsync<InvalidOperationException>(
+            () => _replacer.ReplacePlaceholdersAsync("SELECT <<Nope>>", "Data Source=x", "AuditDB", CancellationToken.None));
+
+        Assert.Equal("Unknown placeholder: <<Nope>>", exception.Message);
+    }
+}
