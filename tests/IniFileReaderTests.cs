@@ -5,6 +5,9 @@ namespace AdvancedAuditDbSetup.Tests;
 /// </summary>
 public class IniFileReaderTests
 {
+    /// <summary>
+    /// Sections and keys are read case-insensitively, values trimmed and unquoted; comments and keys outside a section are skipped.
+    /// </summary>
     [Fact]
     public void ParseIniFile_ReadsSectionsAndSkipsCommentsAndKeysOutsideSections()
     {
@@ -29,6 +32,9 @@ public class IniFileReaderTests
         File.Delete(path);
     }
 
+    /// <summary>
+    /// A missing file throws, which the main window logs at start.
+    /// </summary>
     [Fact]
     public void ParseIniFile_MissingFile_Throws()
     {

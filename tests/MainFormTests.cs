@@ -10,6 +10,9 @@ public class MainFormTests
     /// </summary>
     private static string BaseDirectory => AppDomain.CurrentDomain.BaseDirectory;
 
+    /// <summary>
+    /// At start the window lists the site settings, with only the value editable, the database name, the scripts and the registered placeholders.
+    /// </summary>
     [Fact]
     public void Start_ListsSiteSettingsAndScripts()
     {
@@ -25,6 +28,9 @@ public class MainFormTests
         Assert.Contains("SQLDataPath", Find<RichTextBox>(form, "logTextBox").Text);
     }
 
+    /// <summary>
+    /// Without SiteConfig.ini the window logs an error and still opens, with no settings.
+    /// </summary>
     [Fact]
     public void Start_WithoutSiteConfig_LogsErrorAndOpens()
     {
@@ -43,6 +49,9 @@ public class MainFormTests
         }
     }
 
+    /// <summary>
+    /// Execute sends the server each batch of the script, every placeholder replaced, a site setting with its grid value.
+    /// </summary>
     [Fact]
     public void Execute_SendsBatchesWithEveryPlaceholderReplaced()
     {
@@ -62,6 +71,9 @@ public class MainFormTests
         Assert.Contains("INFO: Script executed successfully", Find<RichTextBox>(form, "logTextBox").Text);
     }
 
+    /// <summary>
+    /// Execute without a server, or on a script with an unknown placeholder, logs an error and sends the server nothing.
+    /// </summary>
     [Fact]
     public void Execute_WithoutServerOrWithUnknownPlaceholder_LogsErrorAndRunsNothing()
     {
@@ -89,6 +101,9 @@ public class MainFormTests
         }
     }
 
+    /// <summary>
+    /// Clear Log empties the log.
+    /// </summary>
     [Fact]
     public void ClearLog_EmptiesTheLog()
     {

@@ -7,6 +7,9 @@ public class PlaceholderReplacerTests
 {
     private readonly PlaceholderReplacer _replacer = new(new Logger(new RichTextBox()));
 
+    /// <summary>
+    /// Server placeholders come from the server, dates from the clock, NGAuditDB from the database name, and registered ones from their resolvers, each wherever it stands.
+    /// </summary>
     [Fact]
     public async Task ReplacePlaceholdersAsync_FillsServerDateDatabaseAndRegisteredPlaceholders()
     {
@@ -23,6 +26,9 @@ public class PlaceholderReplacerTests
         Assert.Equal($"{folder}|{folder}|{folder}|{folder}|{server}|{DateTime.Now:yyyy-MM-dd}|AuditDB|7|7", sql);
     }
 
+    /// <summary>
+    /// An unknown placeholder throws.
+    /// </summary>
     [Fact]
     public async Task ReplacePlaceholdersAsync_UnknownPlaceholder_Throws()
     {

@@ -5,6 +5,9 @@ namespace AdvancedAuditDbSetup.Tests;
 /// </summary>
 public class ScriptFileTests
 {
+    /// <summary>
+    /// A script shows as folder\name, with its size in bytes or in kilobytes.
+    /// </summary>
     [Fact]
     public void ScriptFile_ShowsFolderAndNameAndReadableSize()
     {
