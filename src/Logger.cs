@@ -67,15 +67,15 @@ public class Logger
         lock (_lock)
         {
             _logBuffer.Clear();
-            
-            if (_textBox.InvokeRequired)
-            {
-                _textBox.Invoke(new Action(() => _textBox.Clear()));
-            }
-            else
-            {
-                _textBox.Clear();
-            }
+        }
+
+        if (_textBox.InvokeRequired)
+        {
+            _textBox.Invoke(new Action(() => _textBox.Clear()));
+        }
+        else
+        {
+            _textBox.Clear();
         }
     }
 
@@ -98,19 +98,19 @@ public class Logger
     /// <param name="textColor">Optional text color for the message.</param>
     private void LogInternal(string message, Color? textColor = null)
     {
+        var logEntry = message + Environment.NewLine;
         lock (_lock)
         {
-            var logEntry = message + Environment.NewLine;
             _logBuffer.Append(logEntry);
+        }
 
-            if (_textBox.InvokeRequired)
-            {
-                _textBox.Invoke(new Action(() => AppendToTextBox(logEntry, textColor)));
-            }
-            else
-            {
-                AppendToTextBox(logEntry, textColor);
-            }
+        if (_textBox.InvokeRequired)
+        {
+            _textBox.Invoke(new Action(() => AppendToTextBox(logEntry, textColor)));
+        }
+        else
+        {
+            AppendToTextBox(logEntry, textColor);
         }
     }
 

@@ -1,3 +1,6 @@
+// Windows Forms under Mono is not safe to use from several test threads at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace AdvancedAuditDbSetup.Tests;
 
 /// <summary>
