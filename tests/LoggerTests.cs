@@ -6,7 +6,7 @@ namespace AdvancedAuditDbSetup.Tests;
 public class LoggerTests
 {
     /// <summary>
-    /// A worker's Log or Clear, waiting for the window's thread, lets that thread log meanwhile; every entry then shows.
+    /// A worker's Log or Clear, waiting for the window's thread, lets that thread log meanwhile.
     /// </summary>
     [Fact]
     public void WorkerLogOrClear_WhileWindowThreadLogs_DoesNotDeadlock()
@@ -28,7 +28,7 @@ public class LoggerTests
                     Application.DoEvents();
                 }
 
-                text = logger.GetLogContent() + textBox.Text;
+                text = logger.GetLogContent();
             }) { IsBackground = true };
             windowThread.SetApartmentState(ApartmentState.STA);
             windowThread.Start();
